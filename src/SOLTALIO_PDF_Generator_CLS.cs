@@ -200,7 +200,7 @@ namespace WelleVik
                 while (index < sourceFiles.Length)
                 {
                     filename = sourceFiles[index];
-                    iTextSharp.text.Image gif = iTextSharp.text.Image.GetInstance(filename, true);
+                    iTextSharp.text.Image gif = iTextSharp.text.Image.GetInstance(filename);
                     gif.CompressionLevel = 10;
 
                     double dWidthPic = gif.Width;
@@ -327,7 +327,7 @@ namespace WelleVik
                         PdfImportedPage ip = writer.GetImportedPage(reader, page);
                         writer.AddPage(ip);
                     }
-                    PRAcroForm form = reader.AcroForm;
+                    PrAcroForm form = reader.AcroForm;
                     if (form != null)
                         writer.CopyAcroForm(reader);
                     ++f;
