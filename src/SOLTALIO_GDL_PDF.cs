@@ -127,11 +127,10 @@ namespace WelleVik
                 Parts = fileName.Split('.');
             }
 
-            // Takes the second-to-last dot segment, so "a.b.pdf" gives "b". A name with no dot has
-            // only one part, so the index is -1 and this throws.
-            _fileName = Parts[Parts.Length - 2];
+            // Takes all before the last dot of the final path segment, so "a.b.pdf" gives "a.b".
+            _fileName = string.Join(".", Parts, 0, Parts.Length - 1);
 
-            // Names such as ".pdf" or "a..pdf" leave this segment empty.
+            // Names such as ".pdf" or "report", with no dot, leave it empty.
             if (_fileName == "")
             {
                 string[] CopyParts = fileName.Split(System.IO.Path.DirectorySeparatorChar);

@@ -193,7 +193,7 @@ namespace WelleVik
             Document oDocSplit = new Document(PageSize.A4, 15f, 15f, 15f, 15f);
             try
             {
-                PdfWriter.GetInstance(oDocSplit, new FileStream(destinationFile, FileMode.OpenOrCreate));
+                PdfWriter.GetInstance(oDocSplit, new FileStream(destinationFile, FileMode.Create));
                 oDocSplit.Open();
                 int index = 0;
                 string filename = null;
@@ -264,6 +264,7 @@ namespace WelleVik
             catch (DocumentException exc)
             {
                 Console.Error.WriteLine(exc.Message);
+                throw;
             }
         }
         /// <summary>
@@ -281,7 +282,7 @@ namespace WelleVik
                     PdfReader reader = new PdfReader(originalPDFs);
                     PdfStamper stamper = new PdfStamper(reader, newFile);
                     int toindex = stamper.Reader.NumberOfPages;
-                    PdfContentByte cb = stamper.GetOverContent(0);
+                    PdfContentByte cb = stamper.GetOverContent(1);
                     iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(imageFile);
                     image.SetAbsolutePosition(0, 0);
                     cb.AddImage(image);
@@ -318,7 +319,7 @@ namespace WelleVik
                     if (f == 0)
                     {
                         document = new Document(reader.GetPageSizeWithRotation(1));
-                        writer = new PdfCopy(document, new FileStream(outFile, FileMode.OpenOrCreate, FileAccess.Write));
+                        writer = new PdfCopy(document, new FileStream(outFile, FileMode.Create, FileAccess.Write));
                         document.Open();  
                     }
                     for (int page = 0; page < n; )
@@ -466,6 +467,7 @@ namespace WelleVik
             }
             catch
             {
+                throw;
             }
         }
         
@@ -488,15 +490,16 @@ namespace WelleVik
                 if (imageFilePathArray1.Length > 0)
                 {
                     // With the "*" mask the intermediate name carries no mask. With any other mask
-                    // the mask is put into the name, so runs with different masks do not overwrite
-                    // each other's files.
+                    // "_zjpg" goes before its first "*", or first when it has none, so runs with
+                    // different masks do not overwrite each other's files and a mask with a "*"
+                    // still matches the name once PDFAddImages removes the "*".
                     if (strMask == "*")
                     {
                         PDFAddImages(objPDFGenerate.PDFJobsPath + "_zjpg.pdf", imageFilePathArray1);
                     }
                     else
                     {
-                        PDFAddImages(objPDFGenerate.PDFJobsPath + "_zjpg" + strMask + ".pdf", imageFilePathArray1);
+                        PDFAddImages(objPDFGenerate.PDFJobsPath + strMask.Insert(Math.Max(strMask.IndexOf('*'), 0), "_zjpg") + ".pdf", imageFilePathArray1);
                     }
                 }
 
@@ -510,7 +513,7 @@ namespace WelleVik
                     }
                     else
                     {
-                        PDFAddImages(objPDFGenerate.PDFJobsPath + "_ztif" + strMask + ".pdf", imageFilePathArray2);
+                        PDFAddImages(objPDFGenerate.PDFJobsPath + strMask.Insert(Math.Max(strMask.IndexOf('*'), 0), "_ztif") + ".pdf", imageFilePathArray2);
                     }
                    
                     
@@ -525,13 +528,13 @@ namespace WelleVik
                     }
                     else
                     {
-                        PDFAddImages(objPDFGenerate.PDFJobsPath + "_zpng" + strMask + ".pdf", imageFilePathArray3);
+                        PDFAddImages(objPDFGenerate.PDFJobsPath + strMask.Insert(Math.Max(strMask.IndexOf('*'), 0), "_zpng") + ".pdf", imageFilePathArray3);
                     }
                 }
 
 
                 // The same mask selects the PDFs to merge, and it includes the intermediate files
-                // just written whenever they match the mask.
+                // just written whenever the mask holds a "*".
                 string[] imageFilePathFinal = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, strMask + ".pdf");
                 PDFMergeFiles(objPDFGenerate.PDFFinalizedPath + strName + ".pdf", imageFilePathFinal);
                 imageFilePathFinal = null;
@@ -572,6 +575,7 @@ namespace WelleVik
             }
             catch
             {
+                throw;
             }
         }
     }

@@ -52,7 +52,7 @@ namespace WelleVik.Tests
             Assert.Equal("PDF", m_objGDLPDF.GetExtension("dir/report.v2.pdf"));
             Assert.Equal("", m_objGDLPDF.GetExtension(".pdf"));
             Assert.Equal("pdf", m_objGDLPDF.DeriveFileType("dir.x/report.pdf"));
-            Assert.Equal("v2", m_objGDLPDF.DeriveFileName("dir.x/report.v2.pdf"));
+            Assert.Equal("report.v2", m_objGDLPDF.DeriveFileName("dir.x/report.v2.pdf"));
         }
 
         [Fact]

@@ -55,8 +55,20 @@ namespace WelleVik.Tests
 
             SOLTALIO_PDF_Generator_CLS.GDLGeneratePDF("c1", "s1", "k1", "FAC", "2024");
 
-            Assert.Equal(3 + 2, Merged(m_strRoot + "/docs/c1/s1/k1/FAC_2024.pdf").NumberOfPages);
+            PdfReader reader = Merged(m_strRoot + "/docs/c1/s1/k1/FAC_2024.pdf");
+            Assert.Equal(3 + 2, reader.NumberOfPages);
             Assert.Empty(Directory.GetFiles(strJob, "*_z*.pdf"));
+
+            // A run with only FAC_a.jpg writes over a longer document, and over a longer
+            // intermediate that an earlier run left.
+            reader.Close();
+            File.Copy(m_strRoot + "/docs/c1/s1/k1/FAC_2024.pdf", strJob + "/FAC_zjpg.pdf");
+            foreach (string file in new[] { "FAC_b.png", "FAC_c.tiff", "FAC_d.pdf" })
+            {
+                File.Delete(Path.Combine(strJob, file));
+            }
+            SOLTALIO_PDF_Generator_CLS.GDLGeneratePDF("c1", "s1", "k1", "FAC", "2024");
+            Assert.Equal(1, Merged(m_strRoot + "/docs/c1/s1/k1/FAC_2024.pdf").NumberOfPages);
         }
 
         [Fact]
@@ -84,7 +96,7 @@ namespace WelleVik.Tests
             Directory.CreateDirectory(m_strRoot + "/orig/inner");
             Directory.CreateDirectory(m_strRoot + "/docs/inner");
 
-            SOLTALIO_PDF_Generator_CLS.GDLGeneratePDF("..", "s1", "k1", "FAC", "2024");
+            Assert.Throws<ArgumentException>(() => SOLTALIO_PDF_Generator_CLS.GDLGeneratePDF("..", "s1", "k1", "FAC", "2024"));
 
             Assert.Empty(Directory.GetFiles(m_strRoot + "/docs", "*.pdf", SearchOption.AllDirectories));
         }
@@ -96,10 +108,13 @@ namespace WelleVik.Tests
 
             SOLTALIO_PDF_Generator_CLS.GDLCallCenterPDF("r1", "T", "all", "*");
             SOLTALIO_PDF_Generator_CLS.GDLCallCenterPDF("r1", "T", "ones", "*1");
+            SOLTALIO_PDF_Generator_CLS.GDLCallCenterPDF("r1", "T", "as", "a*");
 
             Assert.Equal(3 + 2, Merged(m_strRoot + "/docs/r1/T/all.pdf").NumberOfPages);
             Assert.Equal(2, Merged(m_strRoot + "/docs/r1/T/ones.pdf").NumberOfPages);
+            Assert.Equal(2, Merged(m_strRoot + "/docs/r1/T/as.pdf").NumberOfPages);
             Assert.Equal(4, Directory.GetFiles(strJob).Length);
+            Assert.Throws<DirectoryNotFoundException>(() => SOLTALIO_PDF_Generator_CLS.GDLCallCenterPDF("r9", "T", "none", "*"));
         }
 
         [Fact]
