@@ -485,6 +485,8 @@ namespace WelleVik
                 objPDFGenerate.PDFFinalizedPath = DocumentsPath + Id_informe + "\\" + tipodoc + "\\";
                 objPDFGenerate.PDFJobsPath = OriginalPath + Id_informe + "\\" + tipodoc + "\\";
 
+                // Where the intermediate files of a mask other than "*" get their type marker.
+                int iMarker = Math.Max(strMask.IndexOf('*'), 0);
                 string[] imageFilePathArray1 = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, strMask + ".jpg");
 
                 if (imageFilePathArray1.Length > 0)
@@ -499,7 +501,7 @@ namespace WelleVik
                     }
                     else
                     {
-                        PDFAddImages(objPDFGenerate.PDFJobsPath + strMask.Insert(Math.Max(strMask.IndexOf('*'), 0), "_zjpg") + ".pdf", imageFilePathArray1);
+                        PDFAddImages(objPDFGenerate.PDFJobsPath + strMask.Insert(iMarker, "_zjpg") + ".pdf", imageFilePathArray1);
                     }
                 }
 
@@ -513,7 +515,7 @@ namespace WelleVik
                     }
                     else
                     {
-                        PDFAddImages(objPDFGenerate.PDFJobsPath + strMask.Insert(Math.Max(strMask.IndexOf('*'), 0), "_ztif") + ".pdf", imageFilePathArray2);
+                        PDFAddImages(objPDFGenerate.PDFJobsPath + strMask.Insert(iMarker, "_ztif") + ".pdf", imageFilePathArray2);
                     }
                    
                     
@@ -528,7 +530,7 @@ namespace WelleVik
                     }
                     else
                     {
-                        PDFAddImages(objPDFGenerate.PDFJobsPath + strMask.Insert(Math.Max(strMask.IndexOf('*'), 0), "_zpng") + ".pdf", imageFilePathArray3);
+                        PDFAddImages(objPDFGenerate.PDFJobsPath + strMask.Insert(iMarker, "_zpng") + ".pdf", imageFilePathArray3);
                     }
                 }
 
