@@ -85,8 +85,8 @@ namespace WelleVik
             if (fileName.IndexOf(System.IO.Path.DirectorySeparatorChar) != -1)
             {
                 string[] TempParts = fileName.Split(System.IO.Path.DirectorySeparatorChar);
-                string SefineFileName = TempParts[TempParts.Length - 1];
-                Parts = SefineFileName.Split('.');
+                string LastSegment = TempParts[TempParts.Length - 1];
+                Parts = LastSegment.Split('.');
             }
             else
             {
@@ -119,8 +119,8 @@ namespace WelleVik
             if (fileName.IndexOf(System.IO.Path.DirectorySeparatorChar) != -1)
             {
                 string[] TempParts = fileName.Split(System.IO.Path.DirectorySeparatorChar);
-                string SefineFileName = TempParts[TempParts.Length - 1];
-                Parts = SefineFileName.Split('.');
+                string LastSegment = TempParts[TempParts.Length - 1];
+                Parts = LastSegment.Split('.');
             }
             else
             {

@@ -142,7 +142,7 @@ namespace WelleVik
         /// Writes each page of the PDF to its own file, named after the source with "_1", "_2" and
         /// so on before the extension.
         /// </summary>
-        private static void PDFSplite(string filepath)
+        private static void PDFSplit(string filepath)
         {
             iTextSharp.text.pdf.PdfReader reader = null;
             int pageNo = 1;
@@ -200,12 +200,12 @@ namespace WelleVik
                 while (index < sourceFiles.Length)
                 {
                     filename = sourceFiles[index];
-                    iTextSharp.text.Image gif = iTextSharp.text.Image.GetInstance(filename);
-                    gif.CompressionLevel = 10;
+                    iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(filename);
+                    image.CompressionLevel = 10;
 
-                    double dWidthPic = gif.Width;
-                    double dHeightPic = gif.Height;
-                    double dPicRation = dWidthPic / dHeightPic;
+                    double dWidthPic = image.Width;
+                    double dHeightPic = image.Height;
+                    double dPicRatio = dWidthPic / dHeightPic;
 
                     // The usable area is A4 (595 x 842 points) less the configured amounts. With
                     // 40 and 40 it is 555 x 802, which gives a ratio of about 0.692.
@@ -229,7 +229,7 @@ namespace WelleVik
                         // A wider image is limited by the width, and a taller one by the height.
                         // With the 555 x 802 area, an image of 1200 x 800 (ratio 1.5) becomes 555
                         // x 370.
-                        if (dPicRation > dA4Ratio)
+                        if (dPicRatio > dA4Ratio)
                         {
                             dToSetWidth = (int)dWidthA4;
                             dToSetHeight = dWidthA4 * (dHeightPic / dWidthPic);
@@ -252,11 +252,11 @@ namespace WelleVik
                     // iText measures Y from the bottom of the page, so usable height minus image
                     // height puts the top of the image at the top of the usable area. In the
                     // example, 802 - 370 = 432.
-                    gif.SetAbsolutePosition(xCor, Convert.ToInt32(dHeightA4 - dToSetHeight));
+                    image.SetAbsolutePosition(xCor, Convert.ToInt32(dHeightA4 - dToSetHeight));
                     oDocSplit.SetPageSize(PageSize.A4);
                     oDocSplit.NewPage();
-                    gif.ScaleAbsolute(Convert.ToInt32(dToSetWidth), Convert.ToInt32(dToSetHeight));
-                    oDocSplit.Add(gif);
+                    image.ScaleAbsolute(Convert.ToInt32(dToSetWidth), Convert.ToInt32(dToSetHeight));
+                    oDocSplit.Add(image);
                     index++;
                 }
                 oDocSplit.Close();
@@ -410,34 +410,34 @@ namespace WelleVik
 
                 // Each image type gets its own intermediate PDF. A type with no images writes no
                 // file.
-                string[] imageFilePathArray1 = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, tipodoc_ver + "*.jpg");
+                string[] jpgFilePaths = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, tipodoc_ver + "*.jpg");
 
-                if (imageFilePathArray1.Length > 0)
+                if (jpgFilePaths.Length > 0)
                 {
-                    PDFAddImages(objPDFGenerate.PDFJobsPath + tipodoc_ver + "_zjpg.pdf", imageFilePathArray1);
+                    PDFAddImages(objPDFGenerate.PDFJobsPath + tipodoc_ver + "_zjpg.pdf", jpgFilePaths);
                 }
 
-                string[] imageFilePathArray2 = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, tipodoc_ver + "*.tiff");
+                string[] tiffFilePaths = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, tipodoc_ver + "*.tiff");
 
-                if (imageFilePathArray2.Length > 0)
+                if (tiffFilePaths.Length > 0)
                 {
-                    PDFAddImages(objPDFGenerate.PDFJobsPath + tipodoc_ver + "_ztif.pdf", imageFilePathArray2);
+                    PDFAddImages(objPDFGenerate.PDFJobsPath + tipodoc_ver + "_ztif.pdf", tiffFilePaths);
                 }
-                string[] imageFilePathArray3 = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, tipodoc_ver + "*.png");
+                string[] pngFilePaths = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, tipodoc_ver + "*.png");
 
-                if (imageFilePathArray3.Length > 0)
+                if (pngFilePaths.Length > 0)
                 {
-                    PDFAddImages(objPDFGenerate.PDFJobsPath + tipodoc_ver + "_zpng.pdf", imageFilePathArray3);
+                    PDFAddImages(objPDFGenerate.PDFJobsPath + tipodoc_ver + "_zpng.pdf", pngFilePaths);
                 }
 
 
                 // This search must run after the images are converted, or the scanned pages would
                 // be left out of the final document.
-                string[] imageFilePathFinal = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, tipodoc_ver + "*.pdf");
+                string[] pdfFilePaths = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, tipodoc_ver + "*.pdf");
                 // The folder under DocumentsPath is not created here. If it is missing,
                 // PDFMergeFiles logs the error and no document is produced.
-                PDFMergeFiles(objPDFGenerate.PDFFinalizedPath + tipodoc_ver + "_" + strName +".pdf", imageFilePathFinal);
-                imageFilePathFinal = null;
+                PDFMergeFiles(objPDFGenerate.PDFFinalizedPath + tipodoc_ver + "_" + strName +".pdf", pdfFilePaths);
+                pdfFilePaths = null;
 
                 // The intermediate files are removed separately, so a failure on one does not stop
                 // the others from being deleted. Deleting a file that was never created does not
@@ -487,9 +487,9 @@ namespace WelleVik
 
                 // Where the intermediate files of a mask other than "*" get their type marker.
                 int iMarker = Math.Max(strMask.IndexOf('*'), 0);
-                string[] imageFilePathArray1 = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, strMask + ".jpg");
+                string[] jpgFilePaths = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, strMask + ".jpg");
 
-                if (imageFilePathArray1.Length > 0)
+                if (jpgFilePaths.Length > 0)
                 {
                     // With the "*" mask the intermediate name carries no mask. With any other mask
                     // "_zjpg" goes before its first "*", or first when it has none, so runs with
@@ -497,49 +497,49 @@ namespace WelleVik
                     // still matches the name once PDFAddImages removes the "*".
                     if (strMask == "*")
                     {
-                        PDFAddImages(objPDFGenerate.PDFJobsPath + "_zjpg.pdf", imageFilePathArray1);
+                        PDFAddImages(objPDFGenerate.PDFJobsPath + "_zjpg.pdf", jpgFilePaths);
                     }
                     else
                     {
-                        PDFAddImages(objPDFGenerate.PDFJobsPath + strMask.Insert(iMarker, "_zjpg") + ".pdf", imageFilePathArray1);
+                        PDFAddImages(objPDFGenerate.PDFJobsPath + strMask.Insert(iMarker, "_zjpg") + ".pdf", jpgFilePaths);
                     }
                 }
 
-                string[] imageFilePathArray2 = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, strMask + ".tiff");
+                string[] tiffFilePaths = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, strMask + ".tiff");
 
-                if (imageFilePathArray2.Length > 0)
+                if (tiffFilePaths.Length > 0)
                 {
                     if (strMask == "*")
                     {
-                        PDFAddImages(objPDFGenerate.PDFJobsPath + "_ztif.pdf", imageFilePathArray2);
+                        PDFAddImages(objPDFGenerate.PDFJobsPath + "_ztif.pdf", tiffFilePaths);
                     }
                     else
                     {
-                        PDFAddImages(objPDFGenerate.PDFJobsPath + strMask.Insert(iMarker, "_ztif") + ".pdf", imageFilePathArray2);
+                        PDFAddImages(objPDFGenerate.PDFJobsPath + strMask.Insert(iMarker, "_ztif") + ".pdf", tiffFilePaths);
                     }
                    
                     
                 }
-                string[] imageFilePathArray3 = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, strMask + ".png");
+                string[] pngFilePaths = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, strMask + ".png");
 
-                if (imageFilePathArray3.Length > 0)
+                if (pngFilePaths.Length > 0)
                 {
                     if (strMask == "*")
                     {
-                        PDFAddImages(objPDFGenerate.PDFJobsPath + "_zpng.pdf", imageFilePathArray3);
+                        PDFAddImages(objPDFGenerate.PDFJobsPath + "_zpng.pdf", pngFilePaths);
                     }
                     else
                     {
-                        PDFAddImages(objPDFGenerate.PDFJobsPath + strMask.Insert(iMarker, "_zpng") + ".pdf", imageFilePathArray3);
+                        PDFAddImages(objPDFGenerate.PDFJobsPath + strMask.Insert(iMarker, "_zpng") + ".pdf", pngFilePaths);
                     }
                 }
 
 
                 // The same mask selects the PDFs to merge, and it includes the intermediate files
                 // just written whenever the mask holds a "*".
-                string[] imageFilePathFinal = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, strMask + ".pdf");
-                PDFMergeFiles(objPDFGenerate.PDFFinalizedPath + strName + ".pdf", imageFilePathFinal);
-                imageFilePathFinal = null;
+                string[] pdfFilePaths = System.IO.Directory.GetFiles(objPDFGenerate.PDFJobsPath, strMask + ".pdf");
+                PDFMergeFiles(objPDFGenerate.PDFFinalizedPath + strName + ".pdf", pdfFilePaths);
+                pdfFilePaths = null;
 
                 try
                 {
