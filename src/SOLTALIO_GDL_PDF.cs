@@ -41,7 +41,6 @@ namespace WelleVik
         /// <param name="DistUrl">Url do Arquivo .DIST que contém os parâmetros da requisição</param>
         public XmlDocument RequestParameters(string DistUrl)
         {
-            string fileName = DistUrl;
             XmlDocument Request = new XmlDocument();
             XmlReaderSettings settings = new XmlReaderSettings();
             // DTDs are skipped and no resolver is set, so no external resources are fetched while
@@ -104,7 +103,7 @@ namespace WelleVik
                 // PDFErrorPath is joined by plain concatenation, so it must end with a separator.
                 // The copy overwrites any existing file, then the source is deleted before
                 // throwing.
-                System.IO.File.Copy(fileName, PDFErrorPath + CopyParts[CopyParts.Length - 1].ToString(), true);
+                System.IO.File.Copy(fileName, PDFErrorPath + CopyParts[CopyParts.Length - 1], true);
                 System.IO.File.Delete(fileName);
                 throw new Exception("Invalid file name passed to DeriveFileType().");
             }
@@ -134,7 +133,7 @@ namespace WelleVik
             if (_fileName == "")
             {
                 string[] CopyParts = fileName.Split(System.IO.Path.DirectorySeparatorChar);
-                System.IO.File.Copy(fileName, PDFErrorPath + CopyParts[CopyParts.Length - 1].ToString(), true);
+                System.IO.File.Copy(fileName, PDFErrorPath + CopyParts[CopyParts.Length - 1], true);
                 System.IO.File.Delete(fileName);
                 throw new Exception("Invalid file name passed to DeriveFileName().");
             }

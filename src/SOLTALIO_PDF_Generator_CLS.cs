@@ -147,7 +147,6 @@ namespace WelleVik
             iTextSharp.text.pdf.PdfReader reader = null;
             int pageNo = 1;
             int totalfile = 0;
-            System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
             
             reader = new iTextSharp.text.pdf.PdfReader(filepath);
             reader.RemoveUnusedObjects();
@@ -231,7 +230,7 @@ namespace WelleVik
                         // x 370.
                         if (dPicRatio > dA4Ratio)
                         {
-                            dToSetWidth = (int)dWidthA4;
+                            dToSetWidth = dWidthA4;
                             dToSetHeight = dWidthA4 * (dHeightPic / dWidthPic);
                         }
                         else
@@ -281,7 +280,6 @@ namespace WelleVik
                 {
                     PdfReader reader = new PdfReader(originalPDFs);
                     PdfStamper stamper = new PdfStamper(reader, newFile);
-                    int toindex = stamper.Reader.NumberOfPages;
                     PdfContentByte cb = stamper.GetOverContent(1);
                     iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(imageFile);
                     image.SetAbsolutePosition(0, 0);
@@ -292,7 +290,7 @@ namespace WelleVik
             catch (Exception exc)
             {
                 SOLTALIO_GDL_PDF objGDLPDF = new SOLTALIO_GDL_PDF();
-                objGDLPDF.AddInfo("SOLTALIO GDL Error" + exc.Message.ToString());
+                objGDLPDF.AddInfo("SOLTALIO GDL Error" + exc.Message);
                 objGDLPDF = null;
             }
         }
@@ -305,7 +303,6 @@ namespace WelleVik
             try
             {
                 int f = 0;
-                string outFile = destinationFile;
                 Document document = null;
                 PdfCopy writer = null;
                 PdfReader reader;
@@ -319,7 +316,7 @@ namespace WelleVik
                     if (f == 0)
                     {
                         document = new Document(reader.GetPageSizeWithRotation(1));
-                        writer = new PdfCopy(document, new FileStream(outFile, FileMode.Create, FileAccess.Write));
+                        writer = new PdfCopy(document, new FileStream(destinationFile, FileMode.Create, FileAccess.Write));
                         document.Open();  
                     }
                     for (int page = 0; page < n; )
@@ -341,7 +338,7 @@ namespace WelleVik
             catch (Exception exc)
             {
                 SOLTALIO_GDL_PDF objGDLPDF = new SOLTALIO_GDL_PDF();
-                objGDLPDF.AddInfo("SOLTALIO GDL Error" + exc.Message.ToString());
+                objGDLPDF.AddInfo("SOLTALIO GDL Error" + exc.Message);
                 objGDLPDF = null;
             }
         }
@@ -366,9 +363,9 @@ namespace WelleVik
             // The log directory is LogFilePath with its last segment, the file name, removed.
             string[] ary = LogFilePath.Split(Path.DirectorySeparatorChar);
             int last = ary.Length;
-            if (!System.IO.Directory.Exists(LogFilePath.Replace(ary[last - 1].ToString(), "")))
+            if (!System.IO.Directory.Exists(LogFilePath.Replace(ary[last - 1], "")))
             {
-                System.IO.Directory.CreateDirectory(LogFilePath.Replace(ary[last - 1].ToString(), ""));
+                System.IO.Directory.CreateDirectory(LogFilePath.Replace(ary[last - 1], ""));
             }
         }
 
